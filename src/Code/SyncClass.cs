@@ -717,6 +717,7 @@ namespace FenreBex
             XmlNodeList nodEntries = nodRoot.GetElementsByTagName("account");
             AccountItemClass acctItem = new AccountItemClass();
             bool bRet = true;
+            int iNoteUpdated = 0, iNoteAdded = 0;
 
             foreach (XmlNode nodEntry in nodEntries)
             {
@@ -890,6 +891,10 @@ namespace FenreBex
 
                 // Account ItemAdd
                 bRet = GlobalVars.dbi.AccountItemAddorUpdate(acctItem, ref sErrMessage, ref iErrCode, ref iCountUpdated, ref iCountAdded);
+
+                // The account's note, kept in table Note
+                if (bRet && nodEntry.Attributes["note"] != null)
+                    bRet = GlobalVars.dbi.AccountNoteAddorUpdate(acctItem.sAccountCode, acctItem.iServiceNo, nodEntry.Attributes["note"].InnerText, ref sErrMessage, ref iErrCode, ref iNoteUpdated, ref iNoteAdded);
 
                 // Abort if something went terribly wrong
                 if (!bRet)

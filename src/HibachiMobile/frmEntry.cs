@@ -7,7 +7,6 @@ using HandHeldProducts.Embedded.Decoding;
 using HandHeldProducts.Embedded.Camera;
 using System.IO;
 using System.Data.SqlServerCe;
-using MesonCEUtils;
 using Microsoft.WindowsMobile.Samples.Location;
 
 namespace FenreBex

@@ -876,7 +876,7 @@ namespace FenreBex
 
 
                         DateTime ds1 = Convert.ToDateTime(sqlReader["stamp_status_change"].ToString());
-                        UpdateInstall.sStampStatusChange = ds1.ToString("yyyy-MM-d hh:mm:ss");
+                        UpdateInstall.sStampStatusChange = ds1.ToString("yyyy-MM-d HH:mm:ss");
 
                         // Execute
                         bOk = SCUpdate.AssemblePost(SyncClass.eSyncActions.eSAUpdateInstall, UpdateInstall);

@@ -387,7 +387,7 @@ namespace FenreBex
                                "', Long2 = " + ci.iLong2.ToString() + 
                                ", Long3 = " + ci.iLong3.ToString() +
                                ", stamp_updated = '" + SqlText(ci.sStampUpdated) + "', Version = " + ci.iVersion.ToString() +
-                               ", Deleted = " + ci.iDeleted.ToString() + "where UniqueID = " + ci.iUniqueID.ToString();
+                               ", Deleted = " + ci.iDeleted.ToString() + " where UniqueID = " + ci.iUniqueID.ToString();
                 try
                 {
                     bResult = GlobalVars.dbi.ExecuteNonQuery(sSQL, ref sErrMessage, ref iErrCode);
@@ -468,7 +468,7 @@ namespace FenreBex
                             "', SkipReasonID =  " + ai.iSkipReasonID.ToString() + ", SkipNotes = '" + SqlText(ai.sSkipNotes) + 
                             "', stamp_updated = '" + SqlText(ai.sStampUpdated) + 
                             "', Deleted = " + ai.iDeleted.ToString() + ", Version = " + ai.iVersion.ToString() + 
-                            "where UniqueID = " + ai.iUniqueID.ToString(); 
+                            " where UniqueID = " + ai.iUniqueID.ToString(); 
                 try
                 {
                     bResult = GlobalVars.dbi.ExecuteNonQuery(sSQL, ref sErrMessage, ref iErrCode);
