@@ -22,6 +22,18 @@ namespace FenreBex.Tests
             return fe;
         }
 
+        // Entry with the required fields filled in, New Reading as given
+        static frmEntry OpenEntryFilled(string sNewReading)
+        {
+            frmEntry fe = OpenEntry();
+            Text(fe, "txtNewSN").Text = "N77";
+            Text(fe, "txtNewAMR").Text = "A88";
+            Text(fe, "txtNewReading").Text = sNewReading;
+            Text(fe, "txtNewRouteID").Text = "N2";
+            Ui.Field<ListBox>(fe, "lstResolution").SelectedIndex = 0;
+            return fe;
+        }
+
         static TextBox Text(Form f, string sName)
         {
             return Ui.Field<TextBox>(f, sName);
@@ -102,12 +114,7 @@ namespace FenreBex.Tests
         [Fact]
         public void Entry_SaveWithTheRequiredFields_StoresThemMarkedComplete()
         {
-            frmEntry fe = OpenEntry();
-            Text(fe, "txtNewSN").Text = "N77";
-            Text(fe, "txtNewAMR").Text = "A88";
-            Text(fe, "txtNewReading").Text = "17";
-            Text(fe, "txtNewRouteID").Text = "N2";
-            Ui.Field<ListBox>(fe, "lstResolution").SelectedIndex = 0;
+            frmEntry fe = OpenEntryFilled("17");
             Ui.Field<ListBox>(fe, "lstDeviceType").SelectedIndex = 9;
             Ui.Field<ListView>(fe, "lstXtraItems").Items[0].Checked = true;
             Ui.Field<CheckBox>(fe, "chkMarkComplete").Checked = true;
@@ -128,12 +135,7 @@ namespace FenreBex.Tests
         [Fact]
         public void Entry_SaveWithNewReadingEmpty_SaysSoAndStoresNothing()
         {
-            frmEntry fe = OpenEntry();
-            Text(fe, "txtNewSN").Text = "N77";
-            Text(fe, "txtNewAMR").Text = "A88";
-            Text(fe, "txtNewReading").Text = "";
-            Text(fe, "txtNewRouteID").Text = "N2";
-            Ui.Field<ListBox>(fe, "lstResolution").SelectedIndex = 0;
+            frmEntry fe = OpenEntryFilled("");
 
             Ui ui;
             using (ui = new Ui(Ui.Answer(DialogResult.OK)))

@@ -44,6 +44,12 @@ namespace FenreBex.Tests
             }
         }
 
+        // Synchronize ticks (Config.Long1) of sections 101, 102, 103
+        static string Ticks()
+        {
+            return Env.Value("Config", "UniqueID = 101", "Long1") + " " + Env.Value("Config", "UniqueID = 102", "Long1") + " " + Env.Value("Config", "UniqueID = 103", "Long1");
+        }
+
         [Fact]
         public void ChooseSections_SelectStoresTheCurrentSection_BackKeepsTheTicks()
         {
@@ -66,7 +72,7 @@ namespace FenreBex.Tests
             }))
                 Ui.Call(f, "button1_Click");
             Assert.Equal(new[] { "North", "South", "East" }, asSections);
-            Assert.Equal("1 1 0", Env.Value("Config", "UniqueID = 101", "Long1") + " " + Env.Value("Config", "UniqueID = 102", "Long1") + " " + Env.Value("Config", "UniqueID = 103", "Long1"));
+            Assert.Equal("1 1 0", Ticks());
             Assert.Equal("102", Env.Value("Setting", "SettingID = 1024", "Code"));
             Assert.Equal(102, GlobalVars.iCurrentSectionID);
 
@@ -80,7 +86,7 @@ namespace FenreBex.Tests
                 Ui.Menu(fc, "Back");
             }))
                 Ui.Call(f, "button1_Click");
-            Assert.Equal("0 1 1", Env.Value("Config", "UniqueID = 101", "Long1") + " " + Env.Value("Config", "UniqueID = 102", "Long1") + " " + Env.Value("Config", "UniqueID = 103", "Long1"));
+            Assert.Equal("0 1 1", Ticks());
             Assert.Equal("102", Env.Value("Setting", "SettingID = 1024", "Code"));
         }
 
