@@ -43,22 +43,22 @@ namespace FenreBex
 
         private void frmInstalls_Load(Object sender, EventArgs e)
         {
-            if (!ReadInstalls())
+            string errMsg = "";
+            if (!ReadInstalls(ref errMsg))
             {
-                string messageBoxText = "There are no accounts to install.  Choose Sections, then Sync Accounts on main form.";
+                string messageBoxText = (errMsg.Length > 0) ? "Could not read the accounts: " + errMsg : "There are no accounts to install.  Choose Sections, then Sync Accounts on main form.";
                 System.Windows.Forms.MessageBox.Show(messageBoxText, "Installs", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
                 this.Close(); // Close Form
             }
         }
 
         // List the accounts of the current section (every section when Show All Sections is set)
-        private bool ReadInstalls()
+        private bool ReadInstalls(ref string errMsg)
         {
             string whereClause = (Globals.bShowAllSections ? "" : "SectionID = " + GlobalVars.iCurrentSectionID + " and ") + "Deleted = 0";
             string columns = "UniqueID, AccountCode, Name, Address1, Status";
             System.Data.SqlServerCe.SqlCeDataReader dataReader = null;
             List<InstallCode> aInstalls = new List<InstallCode>();
-            string errMsg = "";
             int errNum = 0;
 
             if (GlobalVars.dbi.SelectReturnReader("Account", whereClause, columns, ref dataReader, ref errMsg, ref errNum))
@@ -97,7 +97,9 @@ namespace FenreBex
             {
                 SkipInstall();
             }
-            ReadInstalls();
+            f.Dispose();
+            string errMsg = "";
+            ReadInstalls(ref errMsg);
         }
 
         // Skip the current install: a reason (config list Skip Reasons) and a note; status 5
@@ -143,6 +145,7 @@ namespace FenreBex
             lstReason.ValueMember = "UniqueID";
             if (fSkip.ShowDialog() != DialogResult.OK)
             {
+                fSkip.Dispose();
                 return;
             }
 
@@ -151,6 +154,7 @@ namespace FenreBex
                             ", SkipNotes = '" + txtSkipNote.Text.Replace("'", "''") +
                             "', stamp_status_change = '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") +
                             "' where UniqueID = " + GlobalVars.iCurrentAccountID;
+            fSkip.Dispose();
             if (!GlobalVars.dbi.ExecuteNonQuery(sqlCmd, ref errMsg, ref errNum))
             {
                 System.Windows.Forms.MessageBox.Show("Could not skip install: " + errMsg);

@@ -181,7 +181,7 @@ namespace FenreBex
             }
             else
             {
-                Globals.bGPSEnabled = false;
+                Globals.bGPSIsBluetooth = false;
             }
 
             sWhere = "SettingID = " + string.Format("{0}", 1026);
@@ -774,6 +774,8 @@ namespace FenreBex
             Boolean bResult = true;
             System.Windows.Forms.Cursor.Current = Cursors.WaitCursor;
                                    
+            Globals.msgps.DeviceStateChanged -= new Microsoft.WindowsMobile.Samples.Location.DeviceStateChangedEventHandler(gps_DeviceStateChanged);
+            Globals.msgps.LocationChanged -= new Microsoft.WindowsMobile.Samples.Location.LocationChangedEventHandler(gps_LocationChanged);
             Globals.msgps.DeviceStateChanged += new Microsoft.WindowsMobile.Samples.Location.DeviceStateChangedEventHandler(gps_DeviceStateChanged);
             Globals.msgps.LocationChanged += new Microsoft.WindowsMobile.Samples.Location.LocationChangedEventHandler(gps_LocationChanged);
 
@@ -839,7 +841,7 @@ namespace FenreBex
             if (GlobalVars.dbi.SelectReturnReader(sDatabaseTable, sWhere, sSelect, ref sqlReader, ref sErrMessage, ref iErrCode) == true)
             {
                 
-                    while (sqlReader.Read() && bOk != false)
+                    while (sqlReader.Read())
                     {      
                         UpdateInstall.iUniqueID = Convert.ToInt32(sqlReader["UniqueID"].ToString());
 
@@ -887,6 +889,8 @@ namespace FenreBex
                             sCaption = "Update Installs Failure";
                             buttons = MessageBoxButtons.OK;
                             MessageBox.Show(sMessage, sCaption, buttons, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
+                            sqlReader.Close();
+                            sqlReader.Dispose();
                             return;
                         }
 
@@ -975,12 +979,14 @@ namespace FenreBex
                         {
                             MessageBox.Show("Invalid Image Directory: " + Globals.sImageFolder);
                             bOk = false;
+                            sqlReader.Close();
+                            sqlReader.Dispose();
                             return;
                         }
 
                         foreach (string iFile in sImageFiles)
                         {
-                            if (iFile.Length >= 16)
+                            if (iFile.Length >= 20)
                             {
                                 sFilenameFull = iFile.Substring(iFile.Length - 20);
                                 sImageUniqueID = sFilenameFull.Substring(0, 8);
