@@ -68,37 +68,37 @@ namespace FenreBex
             if (ui.sNewMeterSN.Length > 0 && ui.iStatus != 5) // skipped jobs, omit MeterSN as moving is used instead.
             {
                 sWebRequest += "nSN=";
-                sWebRequest += ui.sNewMeterSN;
+                sWebRequest += Uri.EscapeDataString(ui.sNewMeterSN);
                 sWebRequest += "&";
             }
             if (ui.sOldMeterSN.Length > 0 && ui.iStatus != 5)
             {
                 sWebRequest += "oSN=";
-                sWebRequest += ui.sOldMeterSN;
+                sWebRequest += Uri.EscapeDataString(ui.sOldMeterSN);
                 sWebRequest += "&";
             }
             if (ui.sNewAMRSN.Length > 0 && ui.iStatus != 5)
             {
                 sWebRequest += "nAMR=";
-                sWebRequest += ui.sNewAMRSN;
+                sWebRequest += Uri.EscapeDataString(ui.sNewAMRSN);
                 sWebRequest += "&";
             }
             if (ui.sOldAMRSN.Length > 0 && ui.iStatus != 5)
             {
                 sWebRequest += "oAMR=";
-                sWebRequest += ui.sOldAMRSN;
+                sWebRequest += Uri.EscapeDataString(ui.sOldAMRSN);
                 sWebRequest += "&";
             }
             if (ui.sNewRouteID.Length > 0 && ui.iStatus != 5)
             {
                 sWebRequest += "nRouteID=";
-                sWebRequest += ui.sNewRouteID;
+                sWebRequest += Uri.EscapeDataString(ui.sNewRouteID);
                 sWebRequest += "&";
             }
             if (ui.sOldRouteID.Length > 0 && ui.iStatus != 5)
             {
                 sWebRequest += "oRouteID=";
-                sWebRequest += ui.sOldRouteID;
+                sWebRequest += Uri.EscapeDataString(ui.sOldRouteID);
                 sWebRequest += "&";
             }
 
@@ -138,14 +138,14 @@ namespace FenreBex
             if (ui.sLatitude.Length > 0)
             {
                 sWebRequest += "Lat=";
-                sWebRequest += ui.sLatitude;
+                sWebRequest += Uri.EscapeDataString(ui.sLatitude);
                 sWebRequest += "&";
             }
 
             if (ui.sLongitude.Length > 0)
             {
                 sWebRequest += "Long=";
-                sWebRequest += ui.sLongitude;
+                sWebRequest += Uri.EscapeDataString(ui.sLongitude);
                 sWebRequest += "&";
             }
 
@@ -159,21 +159,21 @@ namespace FenreBex
             if (ui.sSkipNotes.Length > 0 && ui.iStatus == 5)
             {
                 sWebRequest += "SkipNote=";
-                sWebRequest += ui.sSkipNotes;
+                sWebRequest += Uri.EscapeDataString(ui.sSkipNotes);
                 sWebRequest += "&";
             }
 
             sWebRequest += "ExtraItem=";
-            sWebRequest += ui.sExtraItems;
+            sWebRequest += Uri.EscapeDataString(ui.sExtraItems);
             sWebRequest += "&";
             sWebRequest += "ExtraService=";
-            sWebRequest += ui.sExtraServices;
+            sWebRequest += Uri.EscapeDataString(ui.sExtraServices);
             sWebRequest += "&";
 
             if (ui.sStampStatusChange.Length > 0)
             {
                 sWebRequest += "Stamp=";
-                sWebRequest += ui.sStampStatusChange;
+                sWebRequest += Uri.EscapeDataString(ui.sStampStatusChange);
                 sWebRequest += "&";
             }
 
@@ -291,6 +291,12 @@ namespace FenreBex
                         sErrMessage = String.Format("Error No:{0}",e.Status);
                         break;
                 }
+                bRet = false;
+            }
+            catch (IOException e)
+            {
+                sErrMessage = e.Message;
+                response.Close();
                 bRet = false;
             }
             return bRet;
@@ -421,8 +427,8 @@ namespace FenreBex
                 sTempBase64 = sBase64.Replace("+", "%2B");
 
                 sPost = sPost + "&image=" + sTempBase64;
-                sPost = sPost + "&imageFN=" + sImageFN;
-                sPost = sPost + "&descr=" + sDescr;
+                sPost = sPost + "&imageFN=" + Uri.EscapeDataString(sImageFN);
+                sPost = sPost + "&descr=" + Uri.EscapeDataString(sDescr);
 
                 byte[] bytedata = System.Text.Encoding.ASCII.GetBytes(sPost);
 
@@ -443,6 +449,7 @@ namespace FenreBex
                 response = (HttpWebResponse)request.GetResponse();
                 StreamReader reader = new StreamReader(response.GetResponseStream());
                 responseString = reader.ReadToEnd();
+                reader.Close();
 
                 if (responseString.Length > 1)
                 {
@@ -480,6 +487,12 @@ namespace FenreBex
                         sErrMessage = String.Format("Error No:{0}", e.Status);
                         break;
                 }
+                if (e.Response != null) e.Response.Close();
+                bRet = false;
+            }
+            catch (IOException e)
+            {
+                sErrMessage = e.Message;
                 bRet = false;
             }
 
@@ -567,7 +580,7 @@ namespace FenreBex
                 {
                     cfgItem.iUniqueID = Convert.ToInt32(nodEntry.InnerText);
                 }
-                catch (NullReferenceException)
+                catch (Exception)
                 {
                     cfgItem.iUniqueID = 0;
                 }
@@ -576,7 +589,7 @@ namespace FenreBex
                 {
                     cfgItem.iConfigID = Convert.ToInt32(nodEntry.Attributes["configid"].InnerText);
                 }
-                catch (NullReferenceException)
+                catch (Exception)
                 {
                     cfgItem.iConfigID = 0;
                 }
@@ -585,7 +598,7 @@ namespace FenreBex
                 {
                     cfgItem.iLong1 = Convert.ToInt32(nodEntry.Attributes["long1"].InnerText);
                 }
-                catch (NullReferenceException)
+                catch (Exception)
                 {
                     cfgItem.iLong1 = 0;
                 }
@@ -594,7 +607,7 @@ namespace FenreBex
                 {
                     cfgItem.iLong2 = Convert.ToInt32(nodEntry.Attributes["long2"].InnerText);
                 }
-                catch (NullReferenceException)
+                catch (Exception)
                 {
                     cfgItem.iLong2 = 0;
                 }
@@ -603,7 +616,7 @@ namespace FenreBex
                 {
                     cfgItem.iLong3 = Convert.ToInt32(nodEntry.Attributes["long3"].InnerText);
                 }
-                catch (NullReferenceException)
+                catch (Exception)
                 {
                     cfgItem.iLong3 = 0;
                 }
@@ -612,7 +625,7 @@ namespace FenreBex
                 {
                     cfgItem.iDeleted = Convert.ToInt16(nodEntry.Attributes["deleted"].InnerText);
                 }
-                catch (NullReferenceException)
+                catch (Exception)
                 {
                     cfgItem.iDeleted = 0;
                 }
@@ -726,7 +739,7 @@ namespace FenreBex
                 {
                     acctItem.iUniqueID = Convert.ToInt32(nodEntry.InnerText);
                 }
-                catch (NullReferenceException)
+                catch (Exception)
                 {
                     acctItem.iUniqueID = 0;
                 }
@@ -746,7 +759,7 @@ namespace FenreBex
                 {
                     acctItem.iServiceNo = Convert.ToInt32(nodEntry.Attributes["serviceno"].InnerText);
                 }
-                catch (NullReferenceException)
+                catch (Exception)
                 {
                     acctItem.iServiceNo = 0;
                 }
@@ -810,7 +823,7 @@ namespace FenreBex
                 {
                     acctItem.iSectionID = Convert.ToInt32(nodEntry.Attributes["sectionid"].InnerText);
                 }
-                catch (NullReferenceException)
+                catch (Exception)
                 {
                     acctItem.iSectionID = 0;
                 }
@@ -819,7 +832,7 @@ namespace FenreBex
                 {
                     acctItem.iMeterTypeID = Convert.ToInt32(nodEntry.Attributes["metertypeid"].InnerText);
                 }
-                catch (NullReferenceException)
+                catch (Exception)
                 {
                     acctItem.iMeterTypeID = 0;
                 }
@@ -828,7 +841,7 @@ namespace FenreBex
                 {
                     acctItem.iReadTypeID = Convert.ToInt32(nodEntry.Attributes["readtypeid"].InnerText);
                 }
-                catch (NullReferenceException)
+                catch (Exception)
                 {
                     acctItem.iReadTypeID = 0;
                 }
@@ -837,7 +850,7 @@ namespace FenreBex
                 {
                     acctItem.iMeterResolutionID = Convert.ToInt32(nodEntry.Attributes["meterresolutionid"].InnerText);
                 }
-                catch (NullReferenceException)
+                catch (Exception)
                 {
                     acctItem.iMeterResolutionID = 0;
                 }
@@ -846,7 +859,7 @@ namespace FenreBex
                 {
                     acctItem.iStatus = Convert.ToInt32(nodEntry.Attributes["status"].InnerText);
                 }
-                catch (NullReferenceException)
+                catch (Exception)
                 {
                     acctItem.iStatus = 0;
                 }
@@ -857,7 +870,7 @@ namespace FenreBex
                 {
                     acctItem.iPrvReading = Convert.ToInt32(nodEntry.Attributes["curreading"].InnerText);
                 }
-                catch (NullReferenceException)
+                catch (Exception)
                 {
                     acctItem.iPrvReading = 0;
                 }
@@ -866,7 +879,7 @@ namespace FenreBex
                 {
                     acctItem.iDeleted = Convert.ToInt16(nodEntry.Attributes["deleted"].InnerText);
                 }
-                catch (NullReferenceException)
+                catch (Exception)
                 {
                     acctItem.iDeleted = 0;
                 }
@@ -875,7 +888,7 @@ namespace FenreBex
                 {
                     acctItem.iVersion = Convert.ToInt16(nodEntry.Attributes["version"].InnerText);
                 }
-                catch (NullReferenceException)
+                catch (Exception)
                 {
                     acctItem.iVersion = 0;
                 }

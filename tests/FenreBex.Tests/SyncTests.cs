@@ -130,6 +130,7 @@ namespace FenreBex.Tests
             string sFolder = Env.NewDatabase();
             Install(1001, 1);
             Install(1002, 5);
+            Env.Sql("update Account set SkipNotes = 'Gate #3 & dog' where UniqueID = 1002");
             Install(1999, 1);
             frmMain f = new frmMain();
             Globals.sImageFolder = sFolder + "Images" + Path.DirectorySeparatorChar;
@@ -147,8 +148,37 @@ namespace FenreBex.Tests
                 Assert.Contains("\"nSN\": \"N1001\"", asInstalls[0]);
                 Assert.Contains("\"Stamp\": \"2026-12-10 15:04:05\"", asInstalls[0]);
                 Assert.Contains("\"SkipCodeID\": \"301\"", asInstalls[1]);
+                Assert.Contains("\"SkipNote\": \"Gate #3 & dog\"", asInstalls[1]);
                 Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFB, 0xEF, 0xFF, 0xD9 }, File.ReadAllBytes(Path.Combine(srv.sUploads, "0000100101150405.jpg")));
                 Assert.False(File.Exists(sPhoto));
+            }
+        }
+
+        [Fact]
+        public void UploadInstalls_WhenPhotosAreRefused_KeepsThemAndGoesOnWithTheRest()
+        {
+            string sFolder = Env.NewDatabase();
+            Install(1001, 1);
+            Install(1002, 5);
+            frmMain f = new frmMain();
+            Globals.sImageFolder = sFolder + "Images" + Path.DirectorySeparatorChar;
+            using (SyncServer srv = new SyncServer(sFolder))
+            {
+                // the server has both photos already, so it refuses them
+                foreach (string sName in new[] { "0000100101150405.jpg", "0000100102150406.jpg" })
+                {
+                    File.WriteAllBytes(Globals.sImageFolder + sName, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+                    File.WriteAllBytes(Path.Combine(srv.sUploads, sName), new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+                }
+                Ui ui;
+                using (ui = new Ui(OK, OK, OK, OK))
+                    Ui.Call(f, "btnUploadInstalls_Click");
+
+                Assert.Equal("eeDuplicate Image Filename.", ui.asMessages[1]);
+                Assert.Equal("Success Count: 2\nFailure Count: 0", ui.asMessages[3]);
+                Assert.Equal("6", Env.Value("Account", "UniqueID = 1002", "Status"));
+                Assert.Equal(2, srv.Installs().Length);
+                Assert.Equal(2, Directory.GetFiles(Globals.sImageFolder).Length);
             }
         }
 
