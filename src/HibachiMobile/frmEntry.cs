@@ -1502,7 +1502,7 @@ namespace FenreBex
 					{
 						if (Globals.position.LatitudeValid)
 						{
-							string slat = Globals.position.Latitude.ToString();
+							string slat = Globals.position.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
 							if (slat.Length > 12) { txtLatitude.Text = slat.Substring(0, 12); }
 							else { txtLatitude.Text = slat; }
 						}
@@ -1512,7 +1512,7 @@ namespace FenreBex
 						}
 						if (Globals.position.LongitudeValid)
 						{
-							string slong = Globals.position.Longitude.ToString();
+							string slong = Globals.position.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
 							if (slong.Length > 12) { txtLongitude.Text = slong.Substring(0, 12); }
 							else { txtLongitude.Text = slong; }
 						}

@@ -47,6 +47,21 @@ namespace FenreBex.Tests
             return sFolder;
         }
 
+        // Runs a step as on a device whose culture writes a decimal comma
+        public static void WithDecimalComma(Action step)
+        {
+            System.Globalization.CultureInfo ciDevice = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                step();
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = ciDevice;
+            }
+        }
+
         public static void Sql(string sCmd)
         {
             string sErr = "";

@@ -353,6 +353,9 @@ namespace FenreBex.Tests
             List<string> asMessages = new List<string>();
             Assert.Equal(new[] { "43.6532", "-79.3832", "5/8" }, BuiltInGps("43.6532,-79.3832,5,8", asMessages));
             Assert.Empty(asMessages);
+
+            // with a decimal comma on the device, too
+            Env.WithDecimalComma(() => Assert.Equal(new[] { "43.6532", "-79.3832", "5/8" }, BuiltInGps("43.6532,-79.3832,5,8", asMessages)));
         }
 
         [Fact]
@@ -370,7 +373,11 @@ namespace FenreBex.Tests
             IonCE_CS_Common.IonGPS gps = new IonCE_CS_Common.IonGPS("COM1:", false, 4800);
             Assert.False((bool)Ui.Call(gps, "ParseLatLongGPGGA", "$GPGGA,231439,3153.32,S,11548.00,E,1,06,1.8,-9.9,M,-9.9,M"));
             Assert.False((bool)Ui.Call(gps, "ParseLatLongGPGGA", "$GPGGA,231439,,,,,0,00,,,M,,M,,"));
-            Assert.True((bool)Ui.Call(gps, "ParseLatLongGPGGA", "$GPGGA,231439,3153.32,S,11548.00,W,1,06,1.8,-9.9,M,-9.9,M,0.0,0000*6D"));
+            // a device with a decimal comma reads the sentence alike
+            Env.WithDecimalComma(() => Assert.True((bool)Ui.Call(gps, "ParseLatLongGPGGA", "$GPGGA,231439,3153.32,S,11548.00,W,1,06,1.8,-9.9,M,-9.9,M,0.0,0000*6D")));
+            // one with no longitude, or a garbled satellite count, is not used
+            Assert.False((bool)Ui.Call(gps, "ParseLatLongGPGGA", "$GPGGA,231440,3153.40,S,,W,1,06,1.8,-9.9,M,-9.9,M,0.0,0000*6D"));
+            Assert.False((bool)Ui.Call(gps, "ParseLatLongGPGGA", "$GPGGA,231440,3153.40,S,11548.10,W,1,0?,1.8,-9.9,M,-9.9,M,0.0,0000*6D"));
 
             frmEntry fe = OpenEntry();
             Globals.gps = gps;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.IO.Ports;
 
@@ -61,10 +62,11 @@ namespace IonCE_CS_Common
             {
                 serport.Open();
                 bPortOpen = true;
-                serport.ReadLine(); // dump the first few sentences.
+                serport.DiscardInBuffer(); // dump the first few sentences, without waiting for one.
             }
             catch (Exception ex)
             {
+                if (bPortOpen) serport.Close();
                 bPortOpen = false;
                 sErrMessage = ex.Message;
                 bResult=false;
@@ -156,6 +158,11 @@ namespace IonCE_CS_Common
             if (bok && ((sa[2].Length == 0) || (sa[3].Length == 0)))
                 bok = false;
 
+            int iCheck;
+            if (bok && !(Double.TryParse(sa[2], NumberStyles.Float, CultureInfo.InvariantCulture, out dbll) && Double.TryParse(sa[4], NumberStyles.Float, CultureInfo.InvariantCulture, out dblL) &&
+                         Int32.TryParse(sa[6], out iCheck) && Int32.TryParse(sa[7], out iCheck)))
+                bok = false;
+
 
             if (bok)
             {
@@ -163,7 +170,7 @@ namespace IonCE_CS_Common
                 //
                 // Something like 20Degrees42.9572minutes = 20.42957
 
-                dbll = Convert.ToDouble(sa[2]);
+                dbll = Convert.ToDouble(sa[2], CultureInfo.InvariantCulture);
                 int iwhole = (int)dbll / 100;
                 
                 dbll = dbll - iwhole * 100;
@@ -175,10 +182,10 @@ namespace IonCE_CS_Common
                     dbll *= -1;
 
 
-                sLat = String.Format("{0:0.00000}", dbll);
+                sLat = String.Format(CultureInfo.InvariantCulture, "{0:0.00000}", dbll);
 
                 // same for long
-                dblL = Convert.ToDouble(sa[4]);
+                dblL = Convert.ToDouble(sa[4], CultureInfo.InvariantCulture);
                 int iwholel = (int)dblL / 100;
 
                 dblL = dblL - iwholel * 100;
@@ -190,7 +197,7 @@ namespace IonCE_CS_Common
                     dblL *= -1;
 
 
-                sLong = String.Format("{0:0.00000}", dblL);
+                sLong = String.Format(CultureInfo.InvariantCulture, "{0:0.00000}", dblL);
 
                 iQuality = Convert.ToInt32(sa[6]);
                 iNoSatellites = Convert.ToInt32(sa[7]);

@@ -126,6 +126,7 @@ namespace FenreBex
             }
             catch (SqlCeException ceerr)
             {
+                cesqlConn = null;
                 sErrMessage = ceerr.ToString();
                 iErrCode = ceerr.HResult;
                 bResult = false;
@@ -311,6 +312,8 @@ namespace FenreBex
                 }
                 else
                 {
+                    sqlResult.Close();
+                    sqlResult.Dispose();
                     bResult = false;
                 }
             }
@@ -399,10 +402,11 @@ namespace FenreBex
                 }
                 
                 // finally update the count
-                iCountUpdated = iCountUpdated + 1; 
+                if (bResult == true) iCountUpdated = iCountUpdated + 1; 
             }
             else
             {
+                if (sErrMessage.Length > 0) { return false; }
                 string sSQL = "insert into " + sTableName + " (UniqueID, ConfigID, Code, Descr, "+
                                     "Text1Qual, Text1, Text2Qual, Text2, Text3Qual, Text3, "+
                                     " Long1, Long2, Long3, stamp_updated, Deleted, Version) values (" +
@@ -426,7 +430,7 @@ namespace FenreBex
                     return bResult;
                 }
                 // finally update the count
-                iCountAdded = iCountAdded + 1; 
+                if (bResult == true) iCountAdded = iCountAdded + 1; 
             }
 
             return bResult;
@@ -484,6 +488,7 @@ namespace FenreBex
             }
             else
             {
+                if (sErrMessage.Length > 0) { return false; }
                 string sSQL = "insert into " + sTableName +
                               " (UniqueID, AccountCode, ServiceNo, Name, Address1, Address2, MeterSN, NewMeterSN, AMRSN, NewAMRSN, "+
                               "RouteID, NewRouteID, SectionID, MeterTypeID, ReadTypeID, MeterResolutionID, NewMeterResolutionID, Status, InstallerID, "+
@@ -629,6 +634,7 @@ namespace FenreBex
             }
             else
             {
+                if (sErrMessage.Length > 0) { return false; }
                 string sSQL = "insert into " + sTableName + " (AccountCode, ServiceNo, Note, Deleted, Version)"+
                               " values ('" + SqlText(s_Account_ID) + "'," + i_ServiceNo + ",'" + SqlText(s_Note) + "',0,1)";
                 try
