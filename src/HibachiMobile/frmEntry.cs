@@ -944,6 +944,7 @@ namespace FenreBex
 					{
 						MessageBox.Show(e.Exception.Message);
 					}
+					this.KeyDown -= new KeyEventHandler(this.frmEntry_KeyDown);
 					this.KeyDown += new KeyEventHandler(this.frmEntry_KeyDown);
 				}
 			}
@@ -966,7 +967,7 @@ namespace FenreBex
 				if (e.KeyCode == System.Windows.Forms.Keys.Enter)
 				{
 					this.KeyDown -= new KeyEventHandler(this.frmEntry_KeyDown);
-					SnapImage();
+					if (bCameraEnabled) SnapImage();
 					e.Handled = true;
 				}
 				if (e.KeyCode == System.Windows.Forms.Keys.Tab)
@@ -989,6 +990,7 @@ namespace FenreBex
 				if (e.KeyCode == System.Windows.Forms.Keys.Print)
 				{
 					oDecodeAssembly.CancelScanBarcode(); 
+					this.KeyDown -= new KeyEventHandler(this.frmEntry_KeyDown);
 					this.KeyDown += new KeyEventHandler(this.frmEntry_KeyDown);
 					e.Handled = true;
 				}
@@ -1293,9 +1295,10 @@ namespace FenreBex
 								oButtons,
 								MessageBoxIcon.Warning,
 								MessageBoxDefaultButton.Button1);
+				return;
 			}
 			#region scanner disable
-			if (bScannerAvailable) { try { oDecodeAssembly.Dispose(); } catch { } }
+			if (bScannerAvailable) { try { oDecodeAssembly.Dispose(); } catch { } bScannerAvailable = false; }
 			#endregion
 			#region camera disable
 			if (bCameraEnabled)
@@ -1305,7 +1308,7 @@ namespace FenreBex
 			}
 			#endregion
 			#region camera clean
-			if (bCameraEnabled) { try { camera.Dispose(); } catch { } }
+			if (bCameraEnabled) { try { camera.Dispose(); } catch { } bCameraEnabled = false; }
 			#endregion
 			bSkipPending = false;
 			this.Close();
@@ -1317,7 +1320,7 @@ namespace FenreBex
 			bool bCameraDisableSuccess = true;
 
 			#region scanner disable
-			if (bScannerAvailable) { try { oDecodeAssembly.Dispose(); } catch { } }
+			if (bScannerAvailable) { try { oDecodeAssembly.Dispose(); } catch { } bScannerAvailable = false; }
 			#endregion
 			bSkipPending = false;
 			this.Close();
@@ -1329,7 +1332,7 @@ namespace FenreBex
 			}
 			#endregion
 			#region camera clean
-			if (bCameraEnabled) { try { camera.Dispose(); } catch { } }
+			if (bCameraEnabled) { try { camera.Dispose(); } catch { } bCameraEnabled = false; }
 			#endregion
 		}
 
@@ -1374,7 +1377,7 @@ namespace FenreBex
 						if (!Globals.bDefaultNewReadingToZero)
 						txtNewReading.Text = "";
 						else
-						txtNewReading.Text = "";
+						txtNewReading.Text = "0";
 					}
 					txtOldSN.Text = drAccount["MeterSN"].ToString();
 					txtNewSN.Text = drAccount["NewMeterSN"].ToString();
@@ -1401,12 +1404,12 @@ namespace FenreBex
 					foreach (ListViewItem lvi in lstXtraServices.Items)
 					{
 						string s = lvi.SubItems[1].Text;
-						if (sXS.IndexOf(s) > -1) { lvi.Checked = true; }
+						if (sXS.IndexOf(";" + s + ";") > -1) { lvi.Checked = true; }
 					}
 					foreach (ListViewItem lvi in lstXtraItems.Items)
 					{
 						string s = lvi.SubItems[1].Text;
-						if (sXI.IndexOf(s) > -1) { lvi.Checked = true; }
+						if (sXI.IndexOf(";" + s + ";") > -1) { lvi.Checked = true; }
 					}
 
 				}
@@ -1532,7 +1535,7 @@ namespace FenreBex
 				bRetVal = Globals.gps.GetLatLong(ref sLatitude, ref sLongitude, ref iSatsInSol, ref iSatsInView, ref tSpan);
 				if (bRetVal)
 				{
-					if (tSpan.Seconds > 5)
+					if (tSpan.TotalSeconds > 5)
 					{
 						iErrCount++;
 						bRetVal = false;
@@ -1608,6 +1611,7 @@ namespace FenreBex
 				sMsg = e1.ToString();
 				MessageBox.Show(sMsg);
 				sMsg = "Camera - failed to connect";
+				if (bScannerAvailable) oDecodeAssembly.Connect();
 				bRetVal=false;
 				return bRetVal;
 			}
@@ -1757,7 +1761,7 @@ namespace FenreBex
 			//dig through directory files
 			foreach (string sFile in sFilein)
 			{
-				if (sFile.Length >=16)
+				if (sFile.Length >=20)
 				{
 					sImageName = sFile.Substring(sFile.Length - 20);
 					if (sImageName.Substring(0,8)==sAcct)
@@ -1849,6 +1853,7 @@ namespace FenreBex
 					MessageBox.Show("CameraDisable failed: " + sErrMess, "Camera Exception", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
 			}
 			try { camera.Dispose(); } catch { }
+			if (bScannerAvailable) { try { oDecodeAssembly.Dispose(); } catch { } bScannerAvailable = false; }
 		}
 
 		private void buttonCopyRoute_Click(object sender, System.EventArgs e)

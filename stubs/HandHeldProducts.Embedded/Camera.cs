@@ -1,6 +1,7 @@
 // Stand-in for the Hand Held Products imager camera (HandHeldProducts.Embedded.Camera), a device that can't
 // be had here. SnapPicture writes a real JPEG (a plain grey picture) of the size GetResolutionDimensions
-// gives; GetProperty returns what SetProperty set.
+// gives; GetProperty returns what SetProperty set. Once disposed, it can't be stopped, connected or
+// disconnected.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -50,16 +51,18 @@ namespace HandHeldProducts.Embedded.Camera
         public event CameraEventHandler CameraEvent;
 
         const int iWidth = 640, iHeight = 480;
-        bool bConnected;
+        bool bConnected, bDisposed;
         Dictionary<CameraProperty, int[]> dProperties = new Dictionary<CameraProperty, int[]>();
 
         public void Connect(IntPtr hPreviewWindow, object oReserved1, object oReserved2)
         {
+            CheckDisposed();
             bConnected = true;
         }
 
         public void Disconnect()
         {
+            CheckDisposed();
             bConnected = false;
         }
 
@@ -92,6 +95,7 @@ namespace HandHeldProducts.Embedded.Camera
 
         public void StopPreview()
         {
+            CheckDisposed();
         }
 
         public void GetResolutionDimensions(out int x, out int y, int iResolution)
@@ -115,6 +119,13 @@ namespace HandHeldProducts.Embedded.Camera
         public void Dispose()
         {
             bConnected = false;
+            bDisposed = true;
+        }
+
+        void CheckDisposed()
+        {
+            if (bDisposed)
+                throw new ObjectDisposedException("CameraAssembly");
         }
 
         void CheckConnected()

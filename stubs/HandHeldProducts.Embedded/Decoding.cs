@@ -1,6 +1,7 @@
 // Stand-in for the Hand Held Products scanner (HandHeldProducts.Embedded.Decoding), a device that can't be
 // had here. ScanBarcode takes the next line of the text file that the environment variable SCANNER_INPUT
-// names as the scanned barcode; with no file or no line left the scan times out.
+// names as the scanned barcode; with no file or no line left the scan times out. Once disposed, it can't be
+// connected again.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -55,6 +56,7 @@ namespace HandHeldProducts.Embedded.Decoding
         public event DecodeEventHandler DecodeEvent;
 
         public HandHeldProducts.Embedded.Hardware.Sound Sound = new HandHeldProducts.Embedded.Hardware.Sound();
+        bool bDisposed;
 
         public void EnableSymbology(SymbologyConfigurator.Symbologies symbology, bool bEnable)
         {
@@ -89,6 +91,8 @@ namespace HandHeldProducts.Embedded.Decoding
 
         public void Connect()
         {
+            if (bDisposed)
+                throw new ObjectDisposedException("DecodeAssembly");
         }
 
         public void Disconnect()
@@ -97,6 +101,7 @@ namespace HandHeldProducts.Embedded.Decoding
 
         public void Dispose()
         {
+            bDisposed = true;
         }
     }
 }

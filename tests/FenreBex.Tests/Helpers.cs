@@ -131,6 +131,7 @@ namespace FenreBex.Tests
 
     // Drives the program's modal dialogs and message boxes: each step gets the next window that opens.
     // A step is posted to the window's own loop, so that a dialog it opens in turn is driven as well.
+    // An exception that an event handler throws (Windows Forms would report it in a window) is an error.
     class Ui : IDisposable
     {
         public readonly List<string> asMessages = new List<string>();
@@ -147,6 +148,12 @@ namespace FenreBex.Tests
             timer.Interval = 50;
             timer.Tick += delegate { Step(); };
             timer.Start();
+            Application.ThreadException += OnThreadException;
+        }
+
+        void OnThreadException(object sender, System.Threading.ThreadExceptionEventArgs e)
+        {
+            asErrors.Add(e.Exception.ToString());
         }
 
         void Step()
@@ -199,6 +206,7 @@ namespace FenreBex.Tests
         public void Dispose()
         {
             timer.Dispose();
+            Application.ThreadException -= OnThreadException;
             Assert.True(asErrors.Count == 0, string.Join("\n", asErrors));
             Assert.True(qSteps.Count == 0, qSteps.Count + " expected windows did not open; messages: " + string.Join(" | ", asMessages));
         }

@@ -133,6 +133,51 @@ namespace FenreBex.Tests
         }
 
         [Fact]
+        public void Entry_SaveOnTheCamTab_StoresAndCloses()
+        {
+            frmEntry fe = OpenEntryFilled("17");
+            Ui.Field<TabControl>(fe, "tabEntry").SelectedIndex = 3;
+
+            using (new Ui())
+                Ui.Call(fe, "menuItem2_Click");
+
+            Assert.Equal("N77", Env.Value("Account", "UniqueID = 1001", "NewMeterSN"));
+            Assert.False(fe.Visible);
+        }
+
+        [Fact]
+        public void Entry_SaveWhenTheDatabaseFails_SaysSoAndKeepsTheEntryOpen()
+        {
+            frmEntry fe = OpenEntryFilled("17");
+            Env.Sql("drop table Account");
+
+            Ui ui;
+            using (ui = new Ui(Ui.Answer(DialogResult.OK)))
+                Ui.Call(fe, "menuItem2_Click");
+
+            Assert.StartsWith("Unable to Update Account with new values:", ui.asMessages[0]);
+            Assert.True(fe.Visible);
+            Assert.Equal("N77", Text(fe, "txtNewSN").Text);
+        }
+
+        [Fact]
+        public void Entry_ChecksTheStoredExtraItemsByTheirWholeID()
+        {
+            Env.NewDatabase();
+            Env.AddInstalls();
+            Env.AddConfig(40, Globals.iConfigIDXtraItems, "BOLT", "Bolt");
+            Env.Sql("update Account set ExtraItems = ';401;' where UniqueID = 1001");
+            GlobalVars.iCurrentAccountID = 1001;
+            frmEntry fe = new frmEntry();
+            fe.Show();
+
+            ListView lstXtraItems = Ui.Field<ListView>(fe, "lstXtraItems");
+            Assert.Equal(2, lstXtraItems.Items.Count);
+            foreach (ListViewItem lvi in lstXtraItems.Items)
+                Assert.Equal(lvi.SubItems[1].Text == "401", lvi.Checked);
+        }
+
+        [Fact]
         public void Entry_SaveWithNewReadingEmpty_SaysSoAndStoresNothing()
         {
             frmEntry fe = OpenEntryFilled("");
