@@ -193,10 +193,10 @@ namespace FenreBex
                 System.Windows.Forms.MessageBox.Show("Could not save Sections Station");
             }
 
-            whereClauseSetting = "SettingID = " + String.Format("{0}", 1024);
+            whereClauseSetting = "SettingID = " + (int)db.eSettingID.eSettingCurrentSection;
             if (GlobalVars.dbi.SelectReturnStringCol(tableName, whereClauseSetting, cols, ref val, ref errMsg, ref result))
             {
-                string sqlCmd = "update Setting set Code = '" + this.iSelectedUniqueID.ToString() + "' where SettingID = " + String.Format("{0}", 1024);
+                string sqlCmd = "update Setting set Code = '" + this.iSelectedUniqueID.ToString() + "' where SettingID = " + (int)db.eSettingID.eSettingCurrentSection;
                 if (!GlobalVars.dbi.ExecuteNonQuery(sqlCmd, ref errMsg, ref result))
                 {
                     System.Windows.Forms.MessageBox.Show("Could not update Current Section");
@@ -204,7 +204,7 @@ namespace FenreBex
             }
             else
             {
-                string sqlCmd = "insert into Setting (SettingID, Code) values (" + String.Format("{0}", 1024) + ", '" + this.iSelectedUniqueID.ToString() + "')";
+                string sqlCmd = "insert into Setting (SettingID, Code) values (" + (int)db.eSettingID.eSettingCurrentSection + ", '" + this.iSelectedUniqueID.ToString() + "')";
                 if (!GlobalVars.dbi.ExecuteNonQuery(sqlCmd, ref errMsg, ref result))
                 {
                     System.Windows.Forms.MessageBox.Show("Could not update Current Section");

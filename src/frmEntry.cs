@@ -1270,12 +1270,12 @@ namespace FenreBex
 			catch { aic.iOldReading = 0; }
 			try { aic.iNewReading = Convert.ToInt32(txtNewReading.Text); }
 			catch { aic.iNewReading = 0; }
-			if (iPreviousStatus != 2)
+			if (iPreviousStatus != (int)db.eStatusID.eStatusUploadedOK)
 			{
 				if (chkMarkComplete.Checked)
-					aic.iStatus = 1;
+					aic.iStatus = (int)db.eStatusID.eStatusMarkComplete;
 				else
-					aic.iStatus = 0;
+					aic.iStatus = (int)db.eStatusID.eStatusNotComplete;
 			}
 			s = ";";
 			foreach (ListViewItem lvi in lstXtraItems.Items)
@@ -1385,7 +1385,7 @@ namespace FenreBex
 					txtNewAMR.Text = drAccount["NewAMRSN"].ToString();
 
 					int iStatus = Convert.ToInt32(drAccount["status"].ToString());
-					if (iStatus == 1) { chkMarkComplete.Checked = true; }
+					if (iStatus == (int)db.eStatusID.eStatusMarkComplete) { chkMarkComplete.Checked = true; }
 					else { chkMarkComplete.Checked = false; }
 					
 					txtOldRouteID.Text = drAccount["RouteID"].ToString();
@@ -1924,11 +1924,11 @@ namespace FenreBex
 				btnReadDirection.Text = "L to R";
 			}
 			sValue = (Globals.bRtoLReading ? "1" : "0");
-			sWhere = "SettingID = " + string.Format("{0}", 1029);
+			sWhere = "SettingID = " + (int)db.eSettingID.eSettingRtoLReading;
 			sResult = "";
 			if (GlobalVars.dbi.SelectReturnStringCol(sTable, sWhere, sCols, ref sResult, ref sErr, ref iRowsAffected))
 			{
-				sResult = "update Setting set Code = '" + sValue + "' where SettingID = " + string.Format("{0}", 1029);
+				sResult = "update Setting set Code = '" + sValue + "' where SettingID = " + (int)db.eSettingID.eSettingRtoLReading;
 				if (!GlobalVars.dbi.ExecuteNonQuery(sResult, ref sErr, ref iRowsAffected))
 				{
 					MessageBox.Show("Could not update GPS Enabled Setting");
@@ -1937,7 +1937,7 @@ namespace FenreBex
 			}
 			else
 			{
-				sResult = "insert into Setting (SettingID, Code) values (" + string.Format("{0}", 1029) + ", '" + sValue + "')";
+				sResult = "insert into Setting (SettingID, Code) values (" + (int)db.eSettingID.eSettingRtoLReading + ", '" + sValue + "')";
 				if (!GlobalVars.dbi.ExecuteNonQuery(sResult, ref sErr, ref iRowsAffected))
 				{
 					MessageBox.Show("Could not update GPS Enabled setting");

@@ -65,56 +65,56 @@ namespace FenreBex
                 sWebRequest += "&";
             }
 
-            if (ui.sNewMeterSN.Length > 0 && ui.iStatus != 5) // skipped jobs, omit MeterSN as moving is used instead.
+            if (ui.sNewMeterSN.Length > 0 && ui.iStatus != (int)db.eStatusID.eStatusMarkSkipped) // skipped jobs, omit MeterSN as moving is used instead.
             {
                 sWebRequest += "nSN=";
                 sWebRequest += Uri.EscapeDataString(ui.sNewMeterSN);
                 sWebRequest += "&";
             }
-            if (ui.sOldMeterSN.Length > 0 && ui.iStatus != 5)
+            if (ui.sOldMeterSN.Length > 0 && ui.iStatus != (int)db.eStatusID.eStatusMarkSkipped)
             {
                 sWebRequest += "oSN=";
                 sWebRequest += Uri.EscapeDataString(ui.sOldMeterSN);
                 sWebRequest += "&";
             }
-            if (ui.sNewAMRSN.Length > 0 && ui.iStatus != 5)
+            if (ui.sNewAMRSN.Length > 0 && ui.iStatus != (int)db.eStatusID.eStatusMarkSkipped)
             {
                 sWebRequest += "nAMR=";
                 sWebRequest += Uri.EscapeDataString(ui.sNewAMRSN);
                 sWebRequest += "&";
             }
-            if (ui.sOldAMRSN.Length > 0 && ui.iStatus != 5)
+            if (ui.sOldAMRSN.Length > 0 && ui.iStatus != (int)db.eStatusID.eStatusMarkSkipped)
             {
                 sWebRequest += "oAMR=";
                 sWebRequest += Uri.EscapeDataString(ui.sOldAMRSN);
                 sWebRequest += "&";
             }
-            if (ui.sNewRouteID.Length > 0 && ui.iStatus != 5)
+            if (ui.sNewRouteID.Length > 0 && ui.iStatus != (int)db.eStatusID.eStatusMarkSkipped)
             {
                 sWebRequest += "nRouteID=";
                 sWebRequest += Uri.EscapeDataString(ui.sNewRouteID);
                 sWebRequest += "&";
             }
-            if (ui.sOldRouteID.Length > 0 && ui.iStatus != 5)
+            if (ui.sOldRouteID.Length > 0 && ui.iStatus != (int)db.eStatusID.eStatusMarkSkipped)
             {
                 sWebRequest += "oRouteID=";
                 sWebRequest += Uri.EscapeDataString(ui.sOldRouteID);
                 sWebRequest += "&";
             }
 
-            if (ui.iNewMeterResolutionID > -1 && ui.iStatus != 5) // skipped jobs, omit ResolID
+            if (ui.iNewMeterResolutionID > -1 && ui.iStatus != (int)db.eStatusID.eStatusMarkSkipped) // skipped jobs, omit ResolID
             {
                 sWebRequest += "ResolID=";
                 sWebRequest += ui.iNewMeterResolutionID.ToString();
                 sWebRequest += "&";
             }
-            if (ui.iOldReading.ToString().Length > 0 && ui.iStatus != 5)
+            if (ui.iOldReading.ToString().Length > 0 && ui.iStatus != (int)db.eStatusID.eStatusMarkSkipped)
             {
                 sWebRequest += "oReading=";
                 sWebRequest += ui.iOldReading.ToString();
                 sWebRequest += "&";
             }
-            if (ui.iNewReading.ToString().Length > 0 && ui.iStatus != 5)
+            if (ui.iNewReading.ToString().Length > 0 && ui.iStatus != (int)db.eStatusID.eStatusMarkSkipped)
             {
                 sWebRequest += "nReading=";
                 sWebRequest += ui.iNewReading.ToString();
@@ -128,7 +128,7 @@ namespace FenreBex
                 sWebRequest += "&";
             }
 
-            if (ui.iDeviceType > -1 && ui.iStatus != 5)
+            if (ui.iDeviceType > -1 && ui.iStatus != (int)db.eStatusID.eStatusMarkSkipped)
             {
                 sWebRequest += "Device=";
                 sWebRequest += ui.iDeviceType.ToString();
@@ -149,14 +149,14 @@ namespace FenreBex
                 sWebRequest += "&";
             }
 
-            if (ui.iSkipReasonID > -1 && ui.iStatus == 5)
+            if (ui.iSkipReasonID > -1 && ui.iStatus == (int)db.eStatusID.eStatusMarkSkipped)
             {
                 sWebRequest += "SkipCodeID=";
                 sWebRequest += ui.iSkipReasonID.ToString();
                 sWebRequest += "&";
             }
 
-            if (ui.sSkipNotes.Length > 0 && ui.iStatus == 5)
+            if (ui.sSkipNotes.Length > 0 && ui.iStatus == (int)db.eStatusID.eStatusMarkSkipped)
             {
                 sWebRequest += "SkipNote=";
                 sWebRequest += Uri.EscapeDataString(ui.sSkipNotes);

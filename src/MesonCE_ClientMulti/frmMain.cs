@@ -99,7 +99,7 @@ namespace FenreBex
             String sValue = "";
             String sMessage = "";
 
-            sWhere = "SettingID = " + string.Format("{0}", 1022);
+            sWhere = "SettingID = " + (int)db.eSettingID.eSettingIDSiteID;
             if (GlobalVars.dbi.SelectReturnStringCol(sTableName, sWhere, sValueDescr, ref sValue, ref sMessage, ref iErrorCode))
             {
                 Globals.sSiteID = sValue;
@@ -109,7 +109,7 @@ namespace FenreBex
                 Globals.sSiteID = "";
             }
 
-            sWhere = "SettingID = " + string.Format("{0}", 1021);
+            sWhere = "SettingID = " + (int)db.eSettingID.eSettingLogin;
             if (GlobalVars.dbi.SelectReturnStringCol(sTableName, sWhere, sValueDescr, ref sValue, ref sMessage, ref iErrorCode))
             {
                 Globals.sLogin = sValue;
@@ -119,7 +119,7 @@ namespace FenreBex
                 Globals.sLogin = "";
             }
 
-            sWhere = "SettingID = " + string.Format("{0}", 1023);
+            sWhere = "SettingID = " + (int)db.eSettingID.eSettingPassword;
             if (GlobalVars.dbi.SelectReturnStringCol(sTableName, sWhere, sValueDescr, ref sValue, ref sMessage, ref iErrorCode))
             {
                 Globals.sPassword = sValue;
@@ -129,7 +129,7 @@ namespace FenreBex
                 Globals.sPassword = "";
             }
 
-            sWhere = "SettingID = " + string.Format("{0}", 1024);
+            sWhere = "SettingID = " + (int)db.eSettingID.eSettingCurrentSection;
             if (GlobalVars.dbi.SelectReturnStringCol(sTableName, sWhere, sValueDescr, ref sValue, ref sMessage, ref iErrorCode))
             {
                 try
@@ -147,7 +147,7 @@ namespace FenreBex
             }
 
             Int32 iValue = 0;
-            sWhere = "SettingID = " + string.Format("{0}", 1025);
+            sWhere = "SettingID = " + (int)db.eSettingID.eSettingGPSEnabled;
             if (GlobalVars.dbi.SelectReturnStringCol(sTableName, sWhere, sValueDescr, ref sValue, ref sMessage, ref iErrorCode))
             {
                 try
@@ -166,7 +166,7 @@ namespace FenreBex
             }
 
             iValue = 0;
-            sWhere = "SettingID = " + string.Format("{0}", 1027);
+            sWhere = "SettingID = " + (int)db.eSettingID.eSettingGPSGPSisBluetooth;
             if (GlobalVars.dbi.SelectReturnStringCol(sTableName, sWhere, sValueDescr, ref sValue, ref sMessage, ref iErrorCode))
             {
                 try
@@ -184,7 +184,7 @@ namespace FenreBex
                 Globals.bGPSIsBluetooth = false;
             }
 
-            sWhere = "SettingID = " + string.Format("{0}", 1026);
+            sWhere = "SettingID = " + (int)db.eSettingID.eSettingGPSCommPort;
             if (GlobalVars.dbi.SelectReturnStringCol(sTableName, sWhere, sValueDescr, ref sValue, ref sMessage, ref iErrorCode))
             {
                 Globals.sGPSCommPort = sValue;
@@ -195,7 +195,7 @@ namespace FenreBex
             }
 
             sValue = "4800";
-            sWhere = "SettingID = " + string.Format("{0}", 1028);
+            sWhere = "SettingID = " + (int)db.eSettingID.eSettingGPSBaud;
             if (GlobalVars.dbi.SelectReturnStringCol(sTableName, sWhere, sValueDescr, ref sValue, ref sMessage, ref iErrorCode))
             {
                 Globals.iGPSBaud = Convert.ToInt32(sValue);
@@ -206,7 +206,7 @@ namespace FenreBex
             }
 
             iValue = 0;
-            sWhere = "SettingID = " + string.Format("{0}", 1029);
+            sWhere = "SettingID = " + (int)db.eSettingID.eSettingRtoLReading;
             if (GlobalVars.dbi.SelectReturnStringCol(sTableName, sWhere, sValueDescr, ref sValue, ref sMessage, ref iErrorCode))
             {
                 try
@@ -225,7 +225,7 @@ namespace FenreBex
             }
 
             iValue = 0;
-            sWhere = "SettingID = " + string.Format("{0}", 1030);
+            sWhere = "SettingID = " + (int)db.eSettingID.eSettingShowAllSections;
             if (GlobalVars.dbi.SelectReturnStringCol(sTableName, sWhere, sValueDescr, ref sValue, ref sMessage, ref iErrorCode))
             {
                 try
@@ -244,7 +244,7 @@ namespace FenreBex
             }
 
             iValue = 0;
-            sWhere = "SettingID = " + string.Format("{0}", 1031);
+            sWhere = "SettingID = " + (int)db.eSettingID.eSettingDefaultNewReadtoZero;
             if (GlobalVars.dbi.SelectReturnStringCol(sTableName, sWhere, sValueDescr, ref sValue, ref sMessage, ref iErrorCode))
             {
                 try
@@ -807,7 +807,7 @@ namespace FenreBex
             Int32 iCountSuccess = 0;
             Int32 iCountFail = 0;
             String sDatabaseTable = "Account";
-            String sWhere = string.Format("Status in ({0},{1}) and Deleted = 0 ", 1, 5);
+            String sWhere = string.Format("Status in ({0},{1}) and Deleted = 0 ", (int)db.eStatusID.eStatusMarkComplete, (int)db.eStatusID.eStatusMarkSkipped);
             String sSelect = "UniqueID, NewMeterSN, MeterSN, NewAMRSN, AMRSN, NewRouteID, RouteiD, NewMeterResolutionID, NewReading, OldReading, Status, InstallerID, stamp_status_change, DeviceTypeID, Latitude, Longitude, ExtraServices, ExtraItems, SkipNotes, SkipReasonID";
             SqlCeDataReader sqlReader = null;
             String sResults = "";
@@ -926,10 +926,10 @@ namespace FenreBex
                                 sGood = (sResults.Length > 0) ? sResults.Substring(0, 1) : "";
                                 if (sGood == "!")
                                 {
-                                    Int32 iNewStatus = 3;
-                                    if (UpdateInstall.iStatus == 5)
+                                    Int32 iNewStatus = (int)db.eStatusID.eStatusUploadedErr;
+                                    if (UpdateInstall.iStatus == (int)db.eStatusID.eStatusMarkSkipped)
                                     {
-                                        iNewStatus = 7;
+                                        iNewStatus = (int)db.eStatusID.eStatusUploadedSkipErr;
                                     }
                                     if (GlobalVars.dbi.AccountUpdateStatus(UpdateInstall.iUniqueID, iNewStatus, ref sErrMessage, ref iErrCode) == false)
                                     {                                       
@@ -945,10 +945,10 @@ namespace FenreBex
                                 {
                                     // Update Local Record for "checked out" to "uploaded"
 
-                                    Int32 iNewStatus = 2;
-                                    if (UpdateInstall.iStatus == 5)
+                                    Int32 iNewStatus = (int)db.eStatusID.eStatusUploadedOK;
+                                    if (UpdateInstall.iStatus == (int)db.eStatusID.eStatusMarkSkipped)
                                     {
-                                        iNewStatus = 6;
+                                        iNewStatus = (int)db.eStatusID.eStatusUploadedSkipOK;
                                     }
                                     if (GlobalVars.dbi.AccountUpdateStatus(UpdateInstall.iUniqueID, iNewStatus, ref sErrMessage, ref iErrCode) == false)
                                     {                                                                               
