@@ -155,7 +155,6 @@ namespace FenreBex
                 while (dataReader.Read())
                 {
                     Int16 iSel = (Int16)Convert.ToInt32(dataReader["Long1"]);
-                    Int32 iConfigID = Convert.ToInt32(dataReader["ConfigID"]);
                     Int32 iUniqueID = Convert.ToInt32(dataReader["UniqueID"]);
                     aSectionCode.Add(new SectionCode(iUniqueID, dataReader["Code"].ToString(), iSel, 0));
                 }

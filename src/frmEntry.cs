@@ -1367,8 +1367,7 @@ namespace FenreBex
 					txtAddress1.Text = drAccount["Address1"].ToString();
 					txtAddress2.Text = drAccount["Address2"].ToString();
 					txtAcctSrv.Text = drAccount["AccountCode"].ToString();
-					string ssfd=drAccount["ServiceNo"].ToString();
-					int iTemp=Convert.ToInt32(ssfd);
+					int iTemp=Convert.ToInt32(drAccount["ServiceNo"].ToString());
 					txtPrvReading.Text = drAccount["PrvReading"].ToString();
 					txtOldReading.Text = drAccount["OldReading"].ToString();
 					txtNewReading.Text = drAccount["NewReading"].ToString();
@@ -1749,7 +1748,7 @@ namespace FenreBex
 			int iCurImage = 0;
 			bool bOver99= false;
 
-			sAcct = string.Format("{0}", GlobalVars.iCurrentAccountID.ToString("D8"));
+			sAcct = GlobalVars.iCurrentAccountID.ToString("D8");
 			try { sFilein = Directory.GetFiles(Globals.sImageFolder); }
 			catch (Exception)
 			{

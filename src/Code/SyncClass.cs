@@ -403,7 +403,7 @@ namespace FenreBex
             string sBase64;
 
             sErrMessage = ""; iErrCode = 0;
-            string sAcctID = String.Format("{0}", iAccountID.ToString("D8"));
+            string sAcctID = iAccountID.ToString("D8");
 
 
             sWebImagePost = Globals.sBaseSyncImageURL;

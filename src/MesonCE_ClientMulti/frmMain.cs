@@ -877,8 +877,7 @@ namespace FenreBex
                         UpdateInstall.iSkipReasonID=Convert.ToInt32(sqlReader["SkipReasonID"].ToString());
 
 
-                        DateTime ds1 = Convert.ToDateTime(sqlReader["stamp_status_change"].ToString());
-                        UpdateInstall.sStampStatusChange = ds1.ToString("yyyy-MM-d HH:mm:ss");
+                        UpdateInstall.sStampStatusChange = Convert.ToDateTime(sqlReader["stamp_status_change"].ToString()).ToString("yyyy-MM-d HH:mm:ss");
 
                         // Execute
                         bOk = SCUpdate.AssemblePost(SyncClass.eSyncActions.eSAUpdateInstall, UpdateInstall);
@@ -970,7 +969,7 @@ namespace FenreBex
 
                         // If the update cannot occur   Just try to upload the image
                         // Get all the image files in this direcory
-                        sUniqueIDForSearch = String.Format("{0}", UpdateInstall.iUniqueID.ToString("D8"));
+                        sUniqueIDForSearch = UpdateInstall.iUniqueID.ToString("D8");
                         try
                         {
                             sImageFiles = Directory.GetFiles(Globals.sImageFolder);
