@@ -186,7 +186,7 @@ namespace FenreBex
 			// menuItemSave
 			// 
 			this.menuItemSave.Text = "Save";
-			this.menuItemSave.Click += new System.EventHandler(this.menuItem2_Click);
+			this.menuItemSave.Click += new System.EventHandler(this.menuItemSave_Click);
 			// 
 			// tabEntry
 			// 
@@ -1220,7 +1220,7 @@ namespace FenreBex
 
 		#region UI Events
 
-		private void menuItem2_Click(object sender, System.EventArgs e)
+		private void menuItemSave_Click(object sender, System.EventArgs e)
 		{
 			string sMessage, sMessageTitle;
 			MessageBoxButtons oButtons;

@@ -46,7 +46,7 @@ namespace FenreBex
             // mnuSettings
             // 
             this.mnuSettings.Text = "Settings";
-            this.mnuSettings.Click += new System.EventHandler(this.menuItem1_Click);
+            this.mnuSettings.Click += new System.EventHandler(this.mnuSettings_Click);
             // 
             // mnuInstalls
             // 
@@ -78,7 +78,7 @@ namespace FenreBex
             this.btnChooseInstalls.Size = new System.Drawing.Size(108, 20);
             this.btnChooseInstalls.TabIndex = 1;
             this.btnChooseInstalls.Text = "Choose Sections";
-            this.btnChooseInstalls.Click += new System.EventHandler(this.button1_Click);
+            this.btnChooseInstalls.Click += new System.EventHandler(this.btnChooseInstalls_Click);
             // 
             // btnSyncAccounts
             // 

@@ -301,7 +301,7 @@ namespace FenreBex
             return true;
         }
 
-        private void menuItem1_Click(object sender, EventArgs e)
+        private void mnuSettings_Click(object sender, EventArgs e)
         {
             frmSettings f2 = new frmSettings();
             f2.ShowDialog();
@@ -311,7 +311,7 @@ namespace FenreBex
         {
         }        
 
-         private void button1_Click(object sender, EventArgs e)
+         private void btnChooseInstalls_Click(object sender, EventArgs e)
         {
             frmChooseSections f = new frmChooseSections();
             f.ShowDialog();
@@ -1053,8 +1053,8 @@ namespace FenreBex
             // Close the port - but LAUNCH the close port operation in a 
             // second thread.    The serial port close sometimes takes up to 20 seconds.
             // Don't want the user to have to sit through this waiting.
-            Thread InstallThread = new Thread(CloseSerialOnExit);
-            InstallThread.Start();
+            Thread CloseSerialThread = new Thread(CloseSerialOnExit);
+            CloseSerialThread.Start();
 
         }
 

@@ -119,7 +119,7 @@ namespace FenreBex.Tests
             Ui.Field<ListView>(fe, "lstXtraItems").Items[0].Checked = true;
             Ui.Field<CheckBox>(fe, "chkMarkComplete").Checked = true;
 
-            Ui.Call(fe, "menuItem2_Click");
+            Ui.Call(fe, "menuItemSave_Click");
 
             Assert.Equal("1", Env.Value("Account", "UniqueID = 1001", "Status"));
             Assert.Equal("N77", Env.Value("Account", "UniqueID = 1001", "NewMeterSN"));
@@ -139,7 +139,7 @@ namespace FenreBex.Tests
             Ui.Field<TabControl>(fe, "tabEntry").SelectedIndex = 3;
 
             using (new Ui())
-                Ui.Call(fe, "menuItem2_Click");
+                Ui.Call(fe, "menuItemSave_Click");
 
             Assert.Equal("N77", Env.Value("Account", "UniqueID = 1001", "NewMeterSN"));
             Assert.False(fe.Visible);
@@ -153,7 +153,7 @@ namespace FenreBex.Tests
 
             Ui ui;
             using (ui = new Ui(Ui.Answer(DialogResult.OK)))
-                Ui.Call(fe, "menuItem2_Click");
+                Ui.Call(fe, "menuItemSave_Click");
 
             Assert.StartsWith("Unable to Update Account with new values:", ui.asMessages[0]);
             Assert.True(fe.Visible);
@@ -184,7 +184,7 @@ namespace FenreBex.Tests
 
             Ui ui;
             using (ui = new Ui(Ui.Answer(DialogResult.OK)))
-                Ui.Call(fe, "menuItem2_Click");
+                Ui.Call(fe, "menuItemSave_Click");
 
             Assert.Equal("New Reading required.", ui.asMessages[0]);
             Assert.Equal("", Env.Value("Account", "UniqueID = 1001", "NewMeterSN"));

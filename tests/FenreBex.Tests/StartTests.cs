@@ -95,7 +95,7 @@ namespace FenreBex.Tests
                 Ui.Field<CheckBox>(fs, "chkDefaultNewReadingToZero").Checked = true;
                 Ui.Menu(fs, "Save");
             }))
-                Ui.Call(f, "menuItem1_Click");
+                Ui.Call(f, "mnuSettings_Click");
 
             Globals.sSiteID = Globals.sGPSCommPort = "";
             Globals.bGPSEnabled = Globals.bRtoLReading = Globals.bDefaultNewReadingToZero = false;

@@ -70,7 +70,7 @@ namespace FenreBex.Tests
                 Ui.Field<CheckBox>(fc, "chkSync").CheckState = CheckState.Checked;
                 Ui.Menu(fc, "Select");
             }))
-                Ui.Call(f, "button1_Click");
+                Ui.Call(f, "btnChooseInstalls_Click");
             Assert.Equal(new[] { "North", "South", "East" }, asSections);
             Assert.Equal("1 1 0", Ticks());
             Assert.Equal("102", Env.Value("Setting", "SettingID = 1024", "Code"));
@@ -85,7 +85,7 @@ namespace FenreBex.Tests
                 Ui.Field<CheckBox>(fc, "chkSync").CheckState = CheckState.Checked;
                 Ui.Menu(fc, "Back");
             }))
-                Ui.Call(f, "button1_Click");
+                Ui.Call(f, "btnChooseInstalls_Click");
             Assert.Equal("0 1 1", Ticks());
             Assert.Equal("102", Env.Value("Setting", "SettingID = 1024", "Code"));
         }
