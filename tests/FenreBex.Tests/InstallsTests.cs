@@ -8,7 +8,7 @@ using Xunit;
 
 namespace FenreBex.Tests
 {
-    // Issue [Installs]: Enter Installs, Entry, skipping, scanner, camera and built-in GPS
+    // Enter Installs, Entry, skipping, scanner, camera and built-in GPS
     public class InstallsTests
     {
         // Entry opened on account 1001 of a new database, as frmInstalls opens it

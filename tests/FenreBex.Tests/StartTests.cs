@@ -5,7 +5,7 @@ using Xunit;
 
 namespace FenreBex.Tests
 {
-    // Issue [Build]: the program starts to its main window; Exit closes it
+    // The program starts to its main window; Exit closes it
     public class StartTests
     {
         static void AssertButtonsEnabled(frmMain f, bool bEnabled)
@@ -50,7 +50,7 @@ namespace FenreBex.Tests
         }
     }
 
-    // Issue [Database]: the local database and the Settings screen
+    // The local database and the Settings screen
     public class DatabaseTests
     {
         [Fact]

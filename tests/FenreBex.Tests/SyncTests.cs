@@ -5,7 +5,7 @@ using Xunit;
 
 namespace FenreBex.Tests
 {
-    // Issue [Sync]: the four jobs through SyncClass and db against the sync stand-in
+    // The four jobs through SyncClass and db against the sync stand-in
     public class SyncTests
     {
         static readonly Action<Form> OK = Ui.Answer(DialogResult.OK);
