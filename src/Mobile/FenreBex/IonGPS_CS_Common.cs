@@ -158,9 +158,9 @@ namespace IonCE_CS_Common
             if (bok && ((sa[2].Length == 0) || (sa[3].Length == 0)))
                 bok = false;
 
-            int iCheck;
+            int iFixQuality = 0, iSatellites = 0;
             if (bok && !(Double.TryParse(sa[2], NumberStyles.Float, CultureInfo.InvariantCulture, out dbll) && Double.TryParse(sa[4], NumberStyles.Float, CultureInfo.InvariantCulture, out dblL) &&
-                         Int32.TryParse(sa[6], out iCheck) && Int32.TryParse(sa[7], out iCheck)))
+                         Int32.TryParse(sa[6], out iFixQuality) && Int32.TryParse(sa[7], out iSatellites)))
                 bok = false;
 
 
@@ -170,7 +170,6 @@ namespace IonCE_CS_Common
                 //
                 // Something like 20Degrees42.9572minutes = 20.42957
 
-                dbll = Convert.ToDouble(sa[2], CultureInfo.InvariantCulture);
                 int iwhole = (int)dbll / 100;
                 
                 dbll = dbll - iwhole * 100;
@@ -185,7 +184,6 @@ namespace IonCE_CS_Common
                 sLat = String.Format(CultureInfo.InvariantCulture, "{0:0.00000}", dbll);
 
                 // same for long
-                dblL = Convert.ToDouble(sa[4], CultureInfo.InvariantCulture);
                 int iwholel = (int)dblL / 100;
 
                 dblL = dblL - iwholel * 100;
@@ -199,8 +197,8 @@ namespace IonCE_CS_Common
 
                 sLong = String.Format(CultureInfo.InvariantCulture, "{0:0.00000}", dblL);
 
-                iQuality = Convert.ToInt32(sa[6]);
-                iNoSatellites = Convert.ToInt32(sa[7]);
+                iQuality = iFixQuality;
+                iNoSatellites = iSatellites;
 
                 dtLastTimeStamp = System.DateTime.Now;
 
